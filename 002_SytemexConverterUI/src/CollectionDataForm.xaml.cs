@@ -1,0 +1,68 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Sytemex.Converter.UI.ViewModel;
+using Sytemex.Converter.ConversionCore;
+
+namespace Sytemex.Converter.UI
+{
+    /// <summary>
+    /// Interaction logic for collectiondataform.xaml
+    /// </summary>
+    public partial class CollectionDataForm : UserControl
+    {
+        /// <summary>
+        /// Static view model shared by every instance, so collection data and cover persist when
+        /// the form is recreated.
+        /// </summary>
+        private static VMCollectionDataForm _viewModel = new VMCollectionDataForm();
+
+        #region CTR
+
+        public CollectionDataForm()
+        {
+            DataContext = _viewModel;
+            // Each new instance subscribes to the shared events and is never unsubscribed, so
+            // every created instance keeps reacting to show and hide.
+            AppVM.Instance.HidingCollectionDataForm += (e, p) => { Hiding(); };
+            AppVM.Instance.ShowingCollectionDataForm += (e, p) => { Showing(); };
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Event Handler
+
+        private void Cover_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            _viewModel.CoverClickCommand.Execute(null);
+        }
+
+        private void Cover_Drop(object sender, DragEventArgs e)
+        {
+            _viewModel.CoverDropCommand.Execute(e);
+        }
+
+        private void CreateCollectionClose_Click(object sender, MouseButtonEventArgs e)
+        {
+            AppVM.Instance.HideCollectionDataForm();
+        }
+
+        #endregion
+
+        public void Showing()
+        {
+            // The hide-buttons storyboard runs while the form is shown and the show-buttons one
+            // while it is hidden, keeping the host buttons out of the form's way.
+            Utils.Helpers.ShowAnimation("aniHideButtons", null, this);
+            _viewModel.Showing();
+        }
+
+        public void Hiding()
+        {
+            Utils.Helpers.ShowAnimation("aniShowButtons", null, this);
+            _viewModel.Hiding();
+        }
+    }
+}
