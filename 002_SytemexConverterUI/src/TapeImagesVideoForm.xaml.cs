@@ -22,8 +22,8 @@ namespace Sytemex.Converter.UI
         public static readonly int ShadowSize = 16;
 
         /// <summary>
-        /// Stays null until SetFileForConvert succeeds. The click handler and ToString both
-        /// dereference it, so that call must come before either of them.
+        /// Stays null unless given to the constructor or SetFileForConvert. ToString dereferences it;
+        /// the click handler plays through the DataContext, which a hosting popup may set instead.
         /// </summary>
         private ImageTypeVideoFormVM _viewModel;
 
@@ -43,6 +43,8 @@ namespace Sytemex.Converter.UI
                 Logger.Instance.WriteInfo("TapeImagesVideoForm.ctor()", "Beginning popup form initialization");
                 
                 InitializeComponent();
+                _viewModel = vm;
+                DataContext = vm;
 
                 Logger.Instance.WriteInfo("TapeImagesVideoForm.ctor()", "Finished popup form initialization");
             }
@@ -54,7 +56,7 @@ namespace Sytemex.Converter.UI
 
         void BtnPlayVideo_Click(object sender, RoutedEventArgs e)
         {
-            _viewModel.PlayVideo();
+            ((ImageTypeVideoFormVM)DataContext).PlayVideo();
         }
 
         internal void SetFileForConvert(FileForConvert fileForConvert)

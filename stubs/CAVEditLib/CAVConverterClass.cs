@@ -159,6 +159,8 @@ namespace CAVEditLib
                 Add(args, "-r", output.FrameRate);
                 Add(args, "-aspect", output.FrameAspectRatio);
                 var filters = new List<string>();
+                if (!string.IsNullOrEmpty(output.SubtitleFile))
+                    filters.Add("subtitles='" + output.SubtitleFile.Replace("\\", "/").Replace(":", "\\:") + "'");
                 if (!string.IsNullOrEmpty(output.FrameSize)) filters.Add("scale=s=" + output.FrameSize);
                 if (output.PadTop > 0 || output.PadBottom > 0 || output.PadLeft > 0 || output.PadRight > 0)
                     filters.Add(string.Format(CultureInfo.InvariantCulture, "pad=iw+{0}:ih+{1}:{2}:{3}",

@@ -76,6 +76,9 @@ namespace CAVEditLib
 
         public string SubtitleLanguage { get; set; }
 
+        /// <summary>A subtitle file burnt into the video.</summary>
+        public string SubtitleFile { get; set; }
+
         public COptionTargetType TargetType { get; set; }
 
         public long TimeStart { get; set; }
@@ -92,7 +95,7 @@ namespace CAVEditLib
         public void Init()
         {
             FileName = FileFormat = FileExt = VideoCodec = VideoPreset = null;
-            FrameRate = FrameSize = FrameAspectRatio = AudioCodec = AudioLanguage = SubtitleLanguage = ExtOptions = null;
+            FrameRate = FrameSize = FrameAspectRatio = AudioCodec = AudioLanguage = SubtitleLanguage = SubtitleFile = ExtOptions = null;
             VideoBitrate = AudioBitrate = AudioChannels = AudioSampleRate = -1;
             PadTop = PadBottom = PadLeft = PadRight = 0;
             AudioVolume = 256;

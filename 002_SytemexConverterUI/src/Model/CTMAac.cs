@@ -6,11 +6,6 @@ namespace Sytemex.Converter.UI.Model
 {
     internal class CTMAac : CTMAudioDefault
     {
-        /// <summary>
-        /// AAC output bitrate ceiling in bits per second.
-        /// </summary>
-        private static readonly int _maxBitrate = 256000;
-
         protected override int MaxChannelCount
         {
             get
@@ -20,15 +15,15 @@ namespace Sytemex.Converter.UI.Model
         }
 
         /// <summary>
-        /// Caps instead of snapping to a list, e.g. 320000 becomes 256000 while 128000 passes
+        /// AAC bitrates up to the 256000 ceiling: 320000 becomes 256000 while 128000 passes
         /// through unchanged.
         /// </summary>
-        protected override int GetSupportedBitrate(int bitrate)
+        protected override int[] SupportedBitrates
         {
-            if (bitrate > _maxBitrate)
-                return _maxBitrate;
-            else
-                return bitrate;
+            get
+            {
+                return new int[] { 32000, 48000, 64000, 96000, 128000, 160000, 192000, 224000, 256000 };
+            }
         }
 
         protected override int[] SupportedSampleRates

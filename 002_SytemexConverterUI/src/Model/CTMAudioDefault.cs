@@ -47,9 +47,11 @@ namespace Sytemex.Converter.UI.Model
         {
             base.SetOutputOptions (converter, options);
 
-            // Channel count is capped, never raised, so a mono source stays mono.
-            if (converter.OutputOptions.AudioChannelCount > MaxChannelCount)
-                converter.OutputOptions.AudioChannelCount = MaxChannelCount;
+            // Channel count is capped, never raised, so a mono source stays mono; unset (-1)
+            // becomes mono for a mono-only format.
+            if (converter.OutputOptions.AudioChannels > MaxChannelCount ||
+                (converter.OutputOptions.AudioChannels == -1 && MaxChannelCount == 1))
+                converter.OutputOptions.AudioChannels = MaxChannelCount;
 
             // Values already in the list are kept as they are; only unsupported ones are replaced
             // by the nearest listed value.
@@ -79,13 +81,13 @@ namespace Sytemex.Converter.UI.Model
         }
 
         /// <summary>
-        /// Arrays must be sorted ascending for BinarySearch. A value of zero maps to the last
-        /// (highest) entry. A value between entries takes the next higher one, e.g. 160000 in
+        /// Arrays must be sorted ascending for BinarySearch. A value of zero or an unset -1 maps to
+        /// the last (highest) entry. A value between entries takes the next higher one, e.g. 160000 in
         /// {128000, 256000} gives 256000, and a value above every entry gives the last one.
         /// </summary>
         private static int FindNearestIndex (int[] array, int valueToFind)
         {
-            int index = valueToFind == 0 ? array.Length - 1 : Array.BinarySearch (array, valueToFind);
+            int index = valueToFind <= 0 ? array.Length - 1 : Array.BinarySearch (array, valueToFind);
 
             if (index < 0)
             {

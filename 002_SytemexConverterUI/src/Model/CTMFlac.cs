@@ -16,7 +16,7 @@ using Luminescence.Xiph;
 
 namespace Sytemex.Converter.UI.Model
 {
-    class CTMFlac : CTMAudioDefault
+    class CTMFlac : ConversionTaskManager
     {
         /// <summary>
         /// Start of each track in microseconds, in cue order; index i is track i, and the count is
@@ -45,7 +45,7 @@ namespace Sytemex.Converter.UI.Model
         /// converts that temp file.
         /// </summary>
         private bool _convertingToTempMp3;
-        private readonly string _cueSheetTagName = "CUESHHEET";
+        private readonly string _cueSheetTagName = "CUESHEET";
         private readonly string _cueExtension = ".cue";
         private readonly string _mp3Extension = ".mp3";
         private List<string> _tempMp3Files = new List<string>();

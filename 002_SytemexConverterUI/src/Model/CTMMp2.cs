@@ -1,5 +1,4 @@
 using System;
-using Sytemex.Converter.Conversion.Type.Data;
 
 namespace Sytemex.Converter.UI.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using ID3Sharp;
 using Sytemex.Converter.UI.Utils;
-using Sytemex.Converter.UI.Win32Imports;
 
 namespace Sytemex.Converter.UI.Model
 {

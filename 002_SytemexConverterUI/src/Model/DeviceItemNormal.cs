@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Windows.Media.Imaging;
-using Sytemex.Converter.UI.Win32Imports;
 using Sytemex.Converter.UI.Utils;
 using System.Windows;
 

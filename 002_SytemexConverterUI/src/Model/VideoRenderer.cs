@@ -267,6 +267,7 @@ namespace Sytemex.Converter.UI.Model
                     _taskManager.SetFileForConvert(file);
                     _taskManager.SetInputFileName(_converter, _converter.AVPrope.FileName);
                     _taskManager.SetOutputOptions(_converter, _optionForm);
+                    _converter.OutputOptions.SubtitleFile = file.SubtitleFile;
                     // Stores the planned output path before AddTask, which replaces it with the
                     // cleaned-up path on success.
                     file.FileInfoResultConvert = String.IsNullOrEmpty(_converter.OutputOptions.FileName) ? null : new FileInfo(_converter.OutputOptions.FileName);

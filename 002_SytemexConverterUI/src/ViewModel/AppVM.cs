@@ -9,12 +9,9 @@ using System.Windows.Forms;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Sytemex.Converter.ConversionCore;
-using Sytemex.Converter.UI.MSDN;
 using Sytemex.Converter.UI.Model;
 using Sytemex.Converter.UI.Skins;
 using Sytemex.Converter.UI.Utils;
-using Sytemex.Converter.UI.View;
-using Sytemex.Converter.UI.WorkFormUserControls;
 using File=System.IO.File;
 using WindowStartupLocation=System.Windows.WindowStartupLocation;
 using Application=System.Windows.Application;
@@ -209,7 +206,7 @@ namespace Sytemex.Converter.UI.ViewModel
 			Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary()
 			                                                     	{
 			                                                     		Source = new Uri(
-			                                                     			"pack://application:,,,/EvriNix;component/Resources/" + partialResourcePath,
+			                                                     			"pack://application:,,,/SytemexAudioConverterUI;component/Resources/" + partialResourcePath,
 			                                                     			UriKind.RelativeOrAbsolute)
 			                                                     	});
 		}

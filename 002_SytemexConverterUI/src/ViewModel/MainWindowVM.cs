@@ -171,6 +171,11 @@ namespace Sytemex.Converter.UI.ViewModel
             get { return Commands.GetOrCreateCommand<ICommand> (() => AddFileCommand, AddFile); }
         }
 
+        public ICommand GetThemeCommand
+        {
+            get { return Commands.GetOrCreateCommand (() => GetThemeCommand, GetThemeClick); }
+        }
+
         #endregion
 
         #region Methods

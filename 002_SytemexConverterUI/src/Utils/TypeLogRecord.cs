@@ -1,0 +1,9 @@
+namespace Sytemex.Converter.UI.Utils
+{
+    public enum TypeLogRecord
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
