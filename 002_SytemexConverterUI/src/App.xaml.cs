@@ -7,14 +7,16 @@ using Sytemex.Converter.UI.ViewModel;
 namespace Sytemex.Converter.UI
 {
 	/// <summary>
-	/// The program's start: resources first (the main window looks up styles while it is built),
-	/// then a theme given on the command line is imported, then the main window is shown.
+	/// The program's start: the saved language (AppVM's constructor) and resources before any text is read
+	/// (the main window looks up styles while it is built), then a theme given on the command line is imported,
+	/// then the main window is shown.
 	/// </summary>
 	public partial class App
 	{
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			base.OnStartup(e);
+			AppVM appVM = AppVM.Instance;
 			AppVM.InitializeSystem();
 
 			string theme = e.Args.FirstOrDefault(arg => arg.EndsWith(".hfactheme", StringComparison.OrdinalIgnoreCase));

@@ -197,11 +197,12 @@ namespace CAVEditLib
             if (info.Year > 0) AddMeta(args, "date", info.Year.ToString(CultureInfo.InvariantCulture));
             if (info.Track > 0) AddMeta(args, "track", info.Track.ToString(CultureInfo.InvariantCulture));
             if (info.TimeStamp != default(DateTime)) AddMeta(args, "creation_time", info.TimeStamp.ToString("s", CultureInfo.InvariantCulture));
-            // Further options as name=value pairs; "qscale" is ffmpeg's -q:v.
+            // Further options as name=value pairs; "qscale" bounds the quantizer (ffmpeg's -qmax), so
+            // the bitrate still rules.
             foreach (var pair in (output.ExtOptions ?? "").Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var parts = pair.Split(new[] { '=' }, 2);
-                args.Add("-" + (parts[0].Trim() == "qscale" ? "q:v" : parts[0].Trim()));
+                args.Add("-" + (parts[0].Trim() == "qscale" ? "qmax" : parts[0].Trim()));
                 if (parts.Length > 1) args.Add(parts[1].Trim());
             }
             Add(args, "-f", output.FileFormat);

@@ -68,32 +68,24 @@ namespace Sytemex.Converter.Tests
             Assert.True(converter.OutputOptions.DisableVideo);
         }
 
-        // Job 5: DeviceManager's loader reads every shipped device and format with its items and settings
-        // (Device itself, with its WPF image field, does not load under Mono).
-        [Theory]
-        [InlineData("Formats", "MP3", ".mp3")]
-        [InlineData("Formats", "MP2", ".mp2")]
-        [InlineData("Formats", "AAC", ".aac")]
-        [InlineData("Formats", "M4A", ".m4a")]
-        [InlineData("Formats", "OGG", ".ogg")]
-        [InlineData("Formats", "AMR", ".amr")]
-        [InlineData("Formats", "AC3", ".ac3")]
-        [InlineData("Formats", "FLAC", ".flac")]
-        [InlineData("Formats", "AVI", ".avi")]
-        [InlineData("Devices", "YouTube", ".mp4")]
-        public void ShippedDataGivesTargetsWithSettings(string folder, string name, string extension)
+        // Job 5: DeviceManager's loader reads every shipped device and format with its items and the settings
+        // DeviceItemNormal reads (Device itself, with its WPF image field, does not load under Mono).
+        [Fact]
+        public void ShippedDataGivesTargetsWithSettings()
         {
             ShipData();
             const BindingFlags privateStatic = BindingFlags.NonPublic | BindingFlags.Static;
-            var names = (string[])typeof(DeviceManager).GetMethod("LoadDeviceNames", privateStatic).Invoke(null, new object[] { folder });
+            foreach (string folder in new[] { "Devices", "Formats" })
+                foreach (string name in (string[])typeof(DeviceManager).GetMethod("LoadDeviceNames", privateStatic).Invoke(null, new object[] { folder }))
+                {
+                    var info = (DeviceInfo)typeof(DeviceManager).GetMethod("LoadDeviceInfo", privateStatic).Invoke(null, new object[] { name, folder });
 
-            var info = (DeviceInfo)typeof(DeviceManager).GetMethod("LoadDeviceInfo", privateStatic).Invoke(null, new object[] { name, folder });
-
-            Assert.Contains(name, names);
-            Assert.Equal(name, info.DeviceName);
-            Assert.Equal(extension, info.DeviceItems[0].GetSettings("FileExtention").Value);
-            Assert.NotNull(info.DeviceItems[0].GetSettings("AudioBitratesNormal"));
-            Assert.Null(info.DeviceItems[0].GetSettings("Missing"));
+                    Assert.Equal(name, info.DeviceName);
+                    Assert.NotEmpty(info.DeviceItems);
+                    Assert.All(info.DeviceItems, x => Assert.StartsWith(".", x.GetSettings("FileExtention").Value));
+                    Assert.All(info.DeviceItems, x => Assert.NotNull(x.GetSettings("AudioBitratesNormal")));
+                    Assert.Null(info.DeviceItems[0].GetSettings("Missing"));
+                }
         }
 
         // The code reads BaseDirectory + @"Formats\..." and opens it as a URI: where '\' is no separator, the

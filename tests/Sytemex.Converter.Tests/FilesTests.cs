@@ -87,6 +87,30 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(before, FilesController.Instance.GetCountFiles());
         }
 
+        // Job 4: a listed row's name is locked while files are dragged in over the list, and while it converts.
+        [Fact]
+        public void RowNameIsLockedWhileFilesAreDraggedInOrConverting()
+        {
+            var file = new FileForConvert(new FileInfo(Path.Combine(_dir, "x.mp4")));
+            var changed = new List<string>();
+            file.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            FilesController.Instance.FileForConvertCollection.Add(file);
+            try
+            {
+                FilesController.IsDragFilesEnabled = true;
+                Assert.False(file.IsEnabledChangeVideoName);
+            }
+            finally
+            {
+                FilesController.IsDragFilesEnabled = false;
+                FilesController.Instance.FileForConvertCollection.Remove(file);
+            }
+            Assert.True(file.IsEnabledChangeVideoName);
+            Assert.Equal(new[] { "IsEnabledChangeVideoName", "IsEnabledChangeVideoName" }, changed);
+            file.IsConvertProcessStarted = true;
+            Assert.False(file.IsEnabledChangeVideoName);
+        }
+
         // The probing VideoRenderer is a singleton on CAVWrapper's static events: it is taken off them and
         // dropped, so that later converter tests start without it.
         private static void ForgetVideoRenderer()

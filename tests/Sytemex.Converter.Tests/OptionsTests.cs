@@ -10,6 +10,7 @@ using Xunit;
 namespace Sytemex.Converter.Tests
 {
     /// <summary>The update check (job 11) against a listener on 127.0.0.1, and the language lookup (job 9).</summary>
+    [Collection("Config")]
     public class OptionsTests
     {
         private static readonly Version Current = new Version(2, 0, 0, 0);

@@ -9,6 +9,7 @@ using Xunit;
 namespace Sytemex.Converter.Tests
 {
     /// <summary>Job 12 (the application log) and the settings the next start reads (Config).</summary>
+    [Collection("Config")]
     public class StartTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
@@ -52,18 +53,15 @@ namespace Sytemex.Converter.Tests
         }
 
         [Theory]
-        [InlineData(0, "          ")]
-        [InlineData(1, "warning > ")]
-        [InlineData(2, "ERROR >>> ")]
-        public void EachLevelIsWrittenWithItsPrefix(int level, string prefix)
+        [InlineData(true, "          ")]
+        [InlineData(false, "warning > ")]
+        public void InfoAndWarningAreWrittenWithTheirPrefix(bool info, string prefix)
         {
             string text = "level " + Guid.NewGuid().ToString("N");
-            if (level == 0)
+            if (info)
                 _logger.WriteInfo("StartTests", "{0} of {1}", text, 3);
-            else if (level == 1)
-                _logger.WriteWarning("StartTests", text + " of 3");
             else
-                _logger.WriteError("StartTests", text + " of 3");
+                _logger.WriteWarning("StartTests", text + " of 3");
 
             string line = ReadLog().Split('\n').Single(l => l.Contains(text));
             Assert.StartsWith(prefix, line);

@@ -81,7 +81,8 @@ namespace Sytemex.Converter.UI.Controls
 
         private void UpdatePosition()
         {
-            AdornerLayer layer = Parent as AdornerLayer;
+            // The layer holds adorners as visual children only.
+            AdornerLayer layer = VisualTreeHelper.GetParent(this) as AdornerLayer;
             if (layer != null)
                 layer.Update(AdornedElement);
         }

@@ -53,9 +53,9 @@ namespace Sytemex.Converter.UI.Model
             {
                 return new int[]
                 {
-                    48000,
+                    32000,
                     44100,
-                    32000     
+                    48000
                };
             }
         }

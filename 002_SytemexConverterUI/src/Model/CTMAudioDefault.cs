@@ -46,6 +46,13 @@ namespace Sytemex.Converter.UI.Model
         internal override void SetOutputOptions (ICAVConverter converter, OutputVideoOptions options)
         {
             base.SetOutputOptions (converter, options);
+            // An audio file carries no picture stream (a cover goes into the tags).
+            converter.OutputOptions.DisableVideo = true;
+            // -1 keeps the source's value, which is then snapped to the list like any other.
+            if (converter.OutputOptions.AudioBitrate == -1)
+                converter.OutputOptions.AudioBitrate = converter.AVPrope.FirstAudioStreamInfo.BitRate;
+            if (converter.OutputOptions.AudioSampleRate == -1)
+                converter.OutputOptions.AudioSampleRate = converter.AVPrope.FirstAudioStreamInfo.SampleRate;
 
             // Channel count is capped, never raised, so a mono source stays mono; unset (-1)
             // becomes mono for a mono-only format.
@@ -81,8 +88,8 @@ namespace Sytemex.Converter.UI.Model
         }
 
         /// <summary>
-        /// Arrays must be sorted ascending for BinarySearch. A value of zero or an unset -1 maps to
-        /// the last (highest) entry. A value between entries takes the next higher one, e.g. 160000 in
+        /// Arrays must be sorted ascending for BinarySearch. A value of zero or less (unknown) maps
+        /// to the last (highest) entry. A value between entries takes the next higher one, e.g. 160000 in
         /// {128000, 256000} gives 256000, and a value above every entry gives the last one.
         /// </summary>
         private static int FindNearestIndex (int[] array, int valueToFind)

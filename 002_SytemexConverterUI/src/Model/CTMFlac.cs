@@ -212,6 +212,8 @@ namespace Sytemex.Converter.UI.Model
             _convertingToTempMp3 = true;
             _trackStartTimes = new List<long>();
             _trackNames = new List<string>();
+            _outFiles = new List<string>();
+            _tempMp3Files = new List<string>();
             _currentTrackNumber = 0;
             _converterStartTimes = 0;
         }

@@ -85,7 +85,12 @@ namespace Sytemex.Converter.UI.Model
                     if (_selectedItem == null && _items.Count > 0)
                         SelectedItem = _items[0];
                     else
+                    {
+                        // The expander's quality and settings may have changed for another device.
+                        if (_selectedItem != null && Expander != null)
+                            Expander.ApplySettings(_selectedItem);
                         DeviceManager.Instance.SelectedDeviceItem = _selectedItem;
+                    }
                 }
                 DeviceManager.Instance.RefreshIsSelectedDeviceItem();
                 if (Expander != null)
