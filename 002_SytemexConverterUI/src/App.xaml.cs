@@ -19,7 +19,8 @@ namespace Sytemex.Converter.UI
 			AppVM appVM = AppVM.Instance;
 			AppVM.InitializeSystem();
 
-			string theme = e.Args.FirstOrDefault(arg => arg.EndsWith(".hfactheme", StringComparison.OrdinalIgnoreCase));
+			// Case-sensitive, as AppVM.ChangeSkin replaces the extension.
+			string theme = e.Args.FirstOrDefault(arg => arg.EndsWith(".hfactheme", StringComparison.Ordinal));
 			if (theme != null)
 				AppVM.ChangeSkin(theme);
 

@@ -153,7 +153,9 @@ namespace CAVEditLib
                 args.Add("-vn");
             else
             {
-                Add(args, "-c:v", output.VideoCodec);
+                // ffmpeg's own choice for .mpg, MPEG-1, refuses rates such as 10 or 15 fps; MPEG-2 takes them.
+                Add(args, "-c:v", string.IsNullOrEmpty(output.VideoCodec) && string.Equals(Path.GetExtension(output.FileName), ".mpg", StringComparison.OrdinalIgnoreCase)
+                    ? "mpeg2video" : output.VideoCodec);
                 if (output.VideoPreset != "libx264-default") Add(args, "-preset", output.VideoPreset);
                 Add(args, "-b:v", output.VideoBitrate);
                 Add(args, "-r", output.FrameRate);

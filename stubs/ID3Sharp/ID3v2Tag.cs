@@ -13,13 +13,20 @@ namespace ID3Sharp
         /// <summary>Rewrites the ID3v2 tag of the file at path in the given version, keeping its frames.</summary>
         public void WriteTag(string path, ID3Versions version)
         {
-            using (var file = File.Create(path))
+            try
             {
-                var tag = file.GetTag(TagTypes.Id3v2, true) as TagLib.Id3v2.Tag;
-                if (tag == null)
-                    return;
-                tag.Version = (byte) version;
-                file.Save();
+                using (var file = File.Create(path))
+                {
+                    var tag = file.GetTag(TagTypes.Id3v2, true) as TagLib.Id3v2.Tag;
+                    if (tag == null)
+                        return;
+                    tag.Version = (byte) version;
+                    file.Save();
+                }
+            }
+            catch (CorruptFileException)
+            {
+                // No MPEG audio (e.g. the empty output of a failed conversion): nothing to rewrite.
             }
         }
     }

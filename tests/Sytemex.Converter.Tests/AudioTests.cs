@@ -44,11 +44,13 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(new long[] { 0, 2000000, 3000000 }, Field<List<long>>(ctm, "_trackStartTimes"));
         }
 
-        // Each track gets its number and cue title over the album's own tags, or the collection's when one is made.
+        // Each track gets its number and cue title over the album's own tags, or the collection's when one is made,
+        // also when TagLib cannot read the source (an .ac3).
         [Theory]
-        [InlineData(false, "Band", null)]
-        [InlineData(true, "Artist", "Best Of")]
-        public void FlacAlbumTracksAreTaggedWithNumberAndTitle(bool collection, string performer, string album)
+        [InlineData(false, "album.flac", "Band", null)]
+        [InlineData(true, "album.flac", "Artist", "Best Of")]
+        [InlineData(true, "src.ac3", "Artist", "Best Of")]
+        public void FlacAlbumTracksAreTaggedWithNumberAndTitle(bool collection, string source, string performer, string album)
         {
             if (collection)
             {
@@ -59,7 +61,7 @@ namespace Sytemex.Converter.Tests
             var tracks = new List<string> { Ffmpeg("one.mp3"), Ffmpeg("two.mp3") };
             object ctm = NewCtmFlac();
             Call(ctm, "CollectTrackInfoFromCue", flac);
-            SetField(ctm, "_inputFlacFile", flac);
+            SetField(ctm, "_inputFlacFile", source == "album.flac" ? flac : Ffmpeg(source));
             SetField(ctm, "_outFiles", tracks);
 
             Call(ctm, "AttachTags");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Sytemex.Converter.ConversionCore;
 using Sytemex.Converter.UI.Model;
@@ -63,6 +64,19 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(160, file.VideoOriginalWidth);
             Assert.Equal("clip", file.NameVideo);
             Assert.Contains(file, FilesController.Instance.FileForConvertCollection);
+        }
+
+        // A file the probe cannot read is left out; the readable file after it is still listed.
+        [Fact]
+        public void UnreadableFileIsNotListed()
+        {
+            string broken = Touch(_dir, "broken.mp4")[0];
+            string clip = MakeClip();
+
+            FilesInput.AddFiles(new[] { broken, clip });
+
+            var finished = (FinishedAddingFilesEventArgs)_events[_events.Count - 1];
+            Assert.Equal(new[] { clip }, finished.Files.Select(file => file.FileInfo.FullName));
         }
 
         // Stop on the wait form: the run ends before the next file and adds nothing.

@@ -263,6 +263,8 @@ namespace Sytemex.Converter.UI.Model
             CTMMp3 ctm = new CTMMp3();
             ctm.SetFileForConvert(new FileForConvert(fileInfo));
             ctm.SetOutputOptions(converter, options);
+            // The cut is an mp3 whatever codec the target's preset names (e.g. vorbis for ogg).
+            (converter.OutputOptions as ICOutputOptions).AudioCodec = "libmp3lame";
 
             // The window runs from the track's start to the next start, or to _file.Duration for
             // the last track, so Duration must be in microseconds too. E.g. starts 0, 180 s and
@@ -422,11 +424,19 @@ namespace Sytemex.Converter.UI.Model
                     // title overwrite them.
                     SetTagsForFile(_inputFlacFile, file);
 
-                    using (var f = TagLib.File.Create(file))
+                    // Formats TagLib cannot write (e.g. ac3) are left untagged, as SetTagsForFile does.
+                    try
                     {
-                        f.Tag.Track = (uint) (i + 1);
-                        f.Tag.Title = _trackNames[i];
-                        f.Save();
+                        using (var f = TagLib.File.Create(file))
+                        {
+                            f.Tag.Track = (uint) (i + 1);
+                            f.Tag.Title = _trackNames[i];
+                            f.Save();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Instance.WriteWarning("CTMFlac.AttachTags()", "Couldn't tag '" + file + "': " + ex.Message);
                     }
                 }
             }

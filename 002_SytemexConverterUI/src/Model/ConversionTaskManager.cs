@@ -122,7 +122,8 @@ namespace Sytemex.Converter.UI.Model
             param.OutputFileType = item.FileExtension;
             param.DeviceName = item.Name;
             param.OutputFolder = VideoRenderer.Instance.OutputDirectory;
-            param.VideoName = file.NameVideo;
+            // The row's name, from a title tag or typed in, may hold what a file name cannot.
+            param.VideoName = Helpers.CleanInput(file.NameVideo);
             param.VideoBitrate = item.VideoBitrate;
             param.AudioBitrate = item.AudioBitrate;
             param.VideoEncoder = item.VideoCodec;
@@ -209,18 +210,16 @@ namespace Sytemex.Converter.UI.Model
         }
 
         /// <summary>
-        /// Copies the source's tags onto the target, then the collection's fields when one is
-        /// being created; formats TagLib cannot read or write are left untagged.
+        /// Copies the source's tags onto the target when TagLib can read them, then the collection's
+        /// fields when one is being created; formats TagLib cannot write are left untagged.
         /// </summary>
         protected void SetTagsForFile(string sourceFileName, string targetFileName)
         {
             try
             {
-                using (TagLib.File source = TagLib.File.Create(sourceFileName))
                 using (TagLib.File target = TagLib.File.Create(targetFileName))
                 {
-                    source.Tag.CopyTo(target.Tag, true);
-                    _sourcePictures = source.Tag.Pictures;
+                    CopySourceTags(sourceFileName, target.Tag);
                     if (AudioTagData.IsCreatingCollection())
                     {
                         target.Tag.Performers = new[] { AudioTagData.Artist };
@@ -241,6 +240,23 @@ namespace Sytemex.Converter.UI.Model
             catch (Exception ex)
             {
                 Logger.Instance.WriteWarning("ConversionTaskManager.SetTagsForFile()", "Couldn't copy tags to '" + targetFileName + "': " + ex.Message);
+            }
+        }
+
+        private void CopySourceTags(string sourceFileName, Tag target)
+        {
+            _sourcePictures = null;
+            try
+            {
+                using (TagLib.File source = TagLib.File.Create(sourceFileName))
+                {
+                    source.Tag.CopyTo(target, true);
+                    _sourcePictures = source.Tag.Pictures;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.WriteWarning("ConversionTaskManager.CopySourceTags()", "Couldn't read tags of '" + sourceFileName + "': " + ex.Message);
             }
         }
 

@@ -49,7 +49,9 @@ namespace Sytemex.Converter.UI.Model
                         break;
 
                     VideoRenderer.Instance.ReadFileDataInputOption(file);
-                    files.Add(file);
+                    // A file the probe could not read gets no format and is left out of the list.
+                    if (file.FormatVideo != null)
+                        files.Add(file);
                 }
             }
             finally

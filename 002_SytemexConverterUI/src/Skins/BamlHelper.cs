@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Baml2006;
 using System.Windows.Markup;
 using System.IO;
 using System.Reflection;
@@ -7,24 +8,14 @@ namespace Sytemex.Converter.UI.Skins
 {
   public static class BamlHelper
   {
-    private static readonly MethodInfo _methodLoadBaml;
-
     /// <summary>
-    /// Looks up the non-public static XamlReader.LoadBaml once by reflection, so each load skips
-    /// the lookup.
+    /// Reads the compiled XAML through WPF's public BAML reader; types that the BAML names in its
+    /// own assembly resolve against localAssembly.
     /// </summary>
-    static BamlHelper()
+    public static TRoot LoadBaml<TRoot>(Stream stream, Assembly localAssembly)
     {
-      var type = typeof(XamlReader);
-      _methodLoadBaml = type.GetMethod("LoadBaml", BindingFlags.Static | BindingFlags.NonPublic);
-    }
-
-    public static TRoot LoadBaml<TRoot>(Stream stream)
-    {
-      var context = new ParserContext();
-      // Argument order is stream, parser context, parent, close-stream flag.
-      var parameters = new object[] { stream, context, null, false };
-      var root = _methodLoadBaml.Invoke(null, parameters);
+      var reader = new Baml2006Reader(stream, new System.Xaml.XamlReaderSettings { LocalAssembly = localAssembly });
+      var root = XamlReader.Load(reader);
       return (TRoot)root;
     }
   }

@@ -31,9 +31,10 @@ namespace Sytemex.Converter.UI.Skins
 		protected override void LoadResources ()
 		{
 			AssemblyName assemblyName = AssemblyName.GetAssemblyName (this._assemblyPath);
+			Assembly assembly = Assembly.Load (assemblyName);
 			foreach (Stream stream in new SkinBamlResolver ().GetSkinBamlStreams (assemblyName))
 			{
-				ResourceDictionary dictionary = BamlHelper.LoadBaml<object> (stream) as ResourceDictionary;
+				ResourceDictionary dictionary = BamlHelper.LoadBaml<object> (stream, assembly) as ResourceDictionary;
 				if (dictionary != null)
 					Skin.Resources.Add (dictionary);
 			}

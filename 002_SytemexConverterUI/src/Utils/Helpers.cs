@@ -236,6 +236,7 @@ namespace Sytemex.Converter.UI.Utils
             // and the bitmap is decoded from that stream at EndInit.
             var icon = System.Drawing.Icon.ExtractAssociatedIcon(file);
             icon.ToBitmap().Save(myBitmapImage.StreamSource, ImageFormat.Png);
+            myBitmapImage.StreamSource.Position = 0;
             myBitmapImage.EndInit();
 
             return myBitmapImage;
