@@ -62,9 +62,8 @@ namespace Sytemex.Converter.ConversionCore
         /// </summary>
         public static void Initialize()
         {
-            OpenConverter(true);
-            // Runs even when OpenConverter returned false; if registration failed, _converter is
-            // still null here.
+            // With no converter nothing is set up; the callers check Converter for null.
+            if (!OpenConverter(true)) return;
             _converter.SetLicenseKey(SEED, KEY);
             LoadConversionLibrary();
             _timerConvert = new Timer();
@@ -164,14 +163,16 @@ namespace Sytemex.Converter.ConversionCore
                 info.RedirectStandardOutput = true;
                 info.UseShellExecute = false;
                 Logger.WriteInfo(string.Format(CultureInfo.CurrentUICulture, "StartInfo: {0} : {1}", info.FileName, info.Arguments));
-                var p = System.Diagnostics.Process.Start(info);
-                // Output is drained before WaitForExit so a full redirected pipe cannot block the
-                // child process. Success is judged only by the absence of an exception; the exit
-                // code is not checked.
-                while (!p.StandardOutput.EndOfStream)
-                    Logger.WriteInfo("Registration: " + p.StandardOutput.ReadLine());
+                using (var p = System.Diagnostics.Process.Start(info))
+                {
+                    // Output is drained before WaitForExit so a full redirected pipe cannot block the
+                    // child process. regsvr32 exits with 0 only when the library was registered.
+                    while (!p.StandardOutput.EndOfStream)
+                        Logger.WriteInfo("Registration: " + p.StandardOutput.ReadLine());
 
-                p.WaitForExit();
+                    p.WaitForExit();
+                    result = p.ExitCode == 0;
+                }
 
                 Logger.WriteInfo("Registration CAVEDITLIB complete.");
             }

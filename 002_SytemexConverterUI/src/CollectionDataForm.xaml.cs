@@ -23,10 +23,15 @@ namespace Sytemex.Converter.UI
         public CollectionDataForm()
         {
             DataContext = _viewModel;
-            // Each new instance subscribes to the shared events and is never unsubscribed, so
-            // every created instance keeps reacting to show and hide.
-            AppVM.Instance.HidingCollectionDataForm += (e, p) => { Hiding(); };
-            AppVM.Instance.ShowingCollectionDataForm += (e, p) => { Showing(); };
+            // Each instance reacts to show and hide until it leaves the window, when it lets go of
+            // the shared events so a discarded form is not kept alive.
+            AppVM.Instance.HidingCollectionDataForm += AppVM_HidingCollectionDataForm;
+            AppVM.Instance.ShowingCollectionDataForm += AppVM_ShowingCollectionDataForm;
+            Unloaded += (e, p) =>
+            {
+                AppVM.Instance.HidingCollectionDataForm -= AppVM_HidingCollectionDataForm;
+                AppVM.Instance.ShowingCollectionDataForm -= AppVM_ShowingCollectionDataForm;
+            };
             InitializeComponent();
         }
 
@@ -47,6 +52,16 @@ namespace Sytemex.Converter.UI
         private void CreateCollectionClose_Click(object sender, MouseButtonEventArgs e)
         {
             AppVM.Instance.HideCollectionDataForm();
+        }
+
+        private void AppVM_HidingCollectionDataForm(object sender, EventArgs e)
+        {
+            Hiding();
+        }
+
+        private void AppVM_ShowingCollectionDataForm(object sender, EventArgs e)
+        {
+            Showing();
         }
 
         #endregion

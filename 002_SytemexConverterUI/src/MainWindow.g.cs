@@ -316,6 +316,8 @@ namespace Sytemex.Converter.UI {
             if (!(form is WorkForm) && WorkPanel.Children.Contains(_workForm))
             {
                 WorkPanel.Children.Remove(_workForm);
+                if (WorkPanel.Children.Contains(_collectionDataForm))
+                    WorkPanel.Children.Remove(_collectionDataForm);
                 _collectionDataForm = null;
             }
             if (!(form is StartForm) && WorkPanel.Children.Contains(_startForm))

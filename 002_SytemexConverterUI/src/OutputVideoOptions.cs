@@ -143,9 +143,11 @@ namespace Sytemex.Converter.UI
             if (parameters.IsAudioOnly)
                 return;
             SetVideoCodecLight(options, parameters);
-            // Null or -1 leaves the frame rate unset; any other value is written as an integer
-            // with the invariant culture, e.g. 25 gives "25".
-            options.FrameRate = (parameters.FrameRate == null || parameters.FrameRate == -1) ? null : ((int)parameters.FrameRate).ToString(CultureInfo.InvariantCulture);
+            // Null or -1 leaves the frame rate as Init or the preset set it (e.g. "15000/1001" for
+            // .psp); any other value is written as an integer with the invariant culture, e.g. 25
+            // gives "25".
+            if (parameters.FrameRate != null && parameters.FrameRate != -1)
+                options.FrameRate = ((int)parameters.FrameRate).ToString(CultureInfo.InvariantCulture);
             // Cleared here so that only Rescale, when a frame size has an aspect ratio, sets it.
             options.FrameAspectRatio = null;
             // The requested bitrate is checked against the first video stream of the source; see

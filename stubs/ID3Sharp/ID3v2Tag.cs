@@ -10,23 +10,40 @@ namespace ID3Sharp
 
     public class ID3v2Tag
     {
-        /// <summary>Rewrites the ID3v2 tag of the file at path in the given version, keeping its frames.</summary>
-        public void WriteTag(string path, ID3Versions version)
+        private readonly TagLib.Id3v2.Tag _frames = new TagLib.Id3v2.Tag();
+
+        /// <summary>The ID3v2 tag of the file at path, or null when it has none or is no MPEG audio.</summary>
+        public static ID3v2Tag ReadTag(string path)
         {
             try
             {
                 using (var file = File.Create(path))
                 {
-                    var tag = file.GetTag(TagTypes.Id3v2, true) as TagLib.Id3v2.Tag;
+                    var tag = file.GetTag(TagTypes.Id3v2, false) as TagLib.Id3v2.Tag;
                     if (tag == null)
-                        return;
-                    tag.Version = (byte) version;
-                    file.Save();
+                        return null;
+                    var result = new ID3v2Tag();
+                    tag.CopyTo(result._frames, true);
+                    return result;
                 }
             }
             catch (CorruptFileException)
             {
-                // No MPEG audio (e.g. the empty output of a failed conversion): nothing to rewrite.
+                // No MPEG audio (e.g. the empty output of a failed conversion): no tag to read.
+                return null;
+            }
+        }
+
+        /// <summary>Writes this tag's frames as the ID3v2 tag of the file at path, in the given version.</summary>
+        public void WriteTag(string path, ID3Versions version)
+        {
+            using (var file = File.Create(path))
+            {
+                var tag = (TagLib.Id3v2.Tag) file.GetTag(TagTypes.Id3v2, true);
+                tag.Clear();
+                _frames.CopyTo(tag, true);
+                tag.Version = (byte) version;
+                file.Save();
             }
         }
     }

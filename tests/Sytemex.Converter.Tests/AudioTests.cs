@@ -76,6 +76,30 @@ namespace Sytemex.Converter.Tests
                 }
         }
 
+        // Job 8: an MP3 output's ID3 tag is rewritten as version 2.3 and keeps its frames.
+        [Fact]
+        public void Mp3OutputTagBecomesVersion23WithItsFrames()
+        {
+            string mp3 = Ffmpeg("one.mp3");
+            using (var file = TagLib.File.Create(mp3))
+            {
+                file.Tag.Title = "Kept";
+                file.Save();
+            }
+            var source = new FileForConvert(new FileInfo(Ffmpeg("src.ac3"))) { FileInfoResultConvert = new FileInfo(mp3) };
+            object ctm = Activator.CreateInstance(typeof(AudioTagData).Assembly.GetType("Sytemex.Converter.UI.Model.CTMMp3"), true);
+            SetField(ctm, "_file", source);
+
+            ctm.GetType().GetMethod("SetTags", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ctm, null);
+
+            using (var file = TagLib.File.Create(mp3))
+            {
+                var tag = (TagLib.Id3v2.Tag)file.GetTag(TagLib.TagTypes.Id3v2);
+                Assert.Equal("Kept", tag.Title);
+                Assert.Equal(3, tag.Version);
+            }
+        }
+
         private string MakeAlbum(bool embedded)
         {
             string flac = Ffmpeg("album.flac");

@@ -51,7 +51,8 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(expectedAudio == Source ? converter.AVPrope.FirstAudioStreamInfo.BitRate : expectedAudio, output.AudioBitrate);
         }
 
-        // A taken output name gets "_(new_N)" with the first free N; a custom profile maps its audio encoder.
+        // A taken output name gets "_(new_N)" with the first free N before the device part; a custom profile maps
+        // its audio encoder.
         [Fact]
         public void TakenNameGetsNewNumberAndCustomAudioCodecIsMapped()
         {
@@ -63,9 +64,35 @@ namespace Sytemex.Converter.Tests
 
             SetOutputOptions(converter, param);
 
-            Assert.Equal(_dir + "\\clip_My_Phone_.mp3_(new_1)_My_Phone_.mp3", converter.OutputOptions.FileName);
+            Assert.Equal(_dir + "\\clip_(new_1)_My_Phone_.mp3", converter.OutputOptions.FileName);
             Assert.Equal("libmp3lame", converter.OutputOptions.AudioCodec);
             Assert.True(converter.OutputOptions.DisableVideo);
+        }
+
+        // A preset's frame rate (PSP's 15000/1001) stays when the item names none.
+        [Fact]
+        public void PresetFrameRateStaysWhenItemNamesNone()
+        {
+            ICAVConverter converter = Probe(MakeClip());
+
+            SetOutputOptions(converter, Parameters(".psp", -1, -1));
+
+            Assert.Equal("15000/1001", converter.OutputOptions.FrameRate);
+        }
+
+        // Job 7: the join's parts are concatenated in conversion order, also past ten parts.
+        [Fact]
+        public void JoinedPartsFollowConversionOrder()
+        {
+            Type split = Ui.GetType("Sytemex.Converter.UI.Model.CTMSplit");
+            MethodInfo partName = split.GetMethod("GetSimpleFileName", BindingFlags.NonPublic | BindingFlags.Static);
+            for (byte part = 0; part < 12; part++)
+                File.WriteAllBytes(Path.Combine(_dir, (string)partName.Invoke(null, new object[] { (int)part })), new[] { part });
+            var joined = new FileInfo(Path.Combine(_dir, "split.mpg"));
+
+            Assert.True((bool)split.GetMethod("MergeVideoFiles", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { joined }));
+
+            Assert.Equal(Enumerable.Range(0, 12).Select(x => (byte)x), File.ReadAllBytes(joined.FullName));
         }
 
         // Job 5: DeviceManager's loader reads every shipped device and format with its items and the settings

@@ -84,7 +84,7 @@ namespace Sytemex.Converter.UI.Model
 
         internal override void SetFileForConvert(FileForConvert file)
         {
-            // Only the first call sets this, so tags always come from the source album.
+            // Only the first call after a reset sets this, so tags always come from the source album.
             if (string.IsNullOrEmpty(_inputFlacFile))
                 _inputFlacFile = file.FileInfo.FullName;
 
@@ -216,6 +216,7 @@ namespace Sytemex.Converter.UI.Model
             _tempMp3Files = new List<string>();
             _currentTrackNumber = 0;
             _converterStartTimes = 0;
+            _inputFlacFile = null;
         }
 
         /// <summary>

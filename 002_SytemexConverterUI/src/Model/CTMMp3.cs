@@ -51,8 +51,9 @@ namespace Sytemex.Converter.UI.Model
         private void NormalizeTags()
         {
             // Rewrite the tags as ID3 v2.3
-            ID3v2Tag tag = new ID3v2Tag();
-            tag.WriteTag(_file.FileInfoResultConvert.FullName, ID3Versions.V2_3);
+            ID3v2Tag tag = ID3v2Tag.ReadTag(_file.FileInfoResultConvert.FullName);
+            if (tag != null)
+                tag.WriteTag(_file.FileInfoResultConvert.FullName, ID3Versions.V2_3);
         }
     }
 

@@ -89,8 +89,8 @@ namespace Sytemex.Converter.UI.Model
                 param.IsCustom = true;
                 param.IsUseMp4Extension = false;
                 param.OutputFolder = GetDirForJoin ();
-                // Part names follow the conversion count (file_0.mpg, file_1.mpg, ...). The files
-                // are later concatenated in the order GetFiles returns them.
+                // Part names follow the conversion count (file_0000.mpg, file_0001.mpg, ...), so the
+                // parts are concatenated in conversion order when sorted by name.
                 param.SimpleFileName = GetSimpleFileName (_filesConverted);
                 param.OutputFileType = ".dvd";
                 param.AudioEncoder = "MP3";
@@ -110,9 +110,8 @@ namespace Sytemex.Converter.UI.Model
                 _isConvertingFirstPass = false;
                 _filesConverted = 0;
                 FileInfo splitFile = CopyAllFilesIntoOne ();
-                if (splitFile != null)
+                if (splitFile != null && MergeVideoFiles (splitFile))
                 {
-                    MergeVideoFiles (splitFile);
                     ClearAllFileButSplitFile (splitFile);
                     FileForConvert newFile = CreateSplitFile (splitFile);
                     VideoRenderer.Instance.ClearTask ();
@@ -125,8 +124,8 @@ namespace Sytemex.Converter.UI.Model
                     FilesController.Instance.FileForConvertCollection[0].SetError ("Couldn't convert to selected format");
                     FilesController.Instance.FileForConvertCollection[0].SplitVisibility =
                         System.Windows.Visibility.Hidden;
-                    // No parts were found, so the join ends here with an error on the first list
-                    // item.
+                    // No parts were found, or they couldn't be joined, so the join ends here with an
+                    // error on the first list item.
                     return true;
                 }
             }
@@ -228,7 +227,7 @@ namespace Sytemex.Converter.UI.Model
 
         protected static string GetSimpleFileName (int fileNumber)
         {
-            return String.Format (CultureInfo.InvariantCulture, "file_{0}.mpg", fileNumber);
+            return String.Format (CultureInfo.InvariantCulture, "file_{0:D4}.mpg", fileNumber);
         }
 
         private static FileForConvert CreateSplitFile (FileInfo file)
@@ -277,17 +276,21 @@ namespace Sytemex.Converter.UI.Model
             return addFile;
         }
 
-        private static void MergeVideoFiles(FileInfo splitFile)
+        /// <summary>
+        /// False when the parts couldn't be joined, so a partial split.mpg is not converted.
+        /// </summary>
+        private static bool MergeVideoFiles(FileInfo splitFile)
         {
             if (splitFile == null)
             {
                 Logger.Instance.WriteError ("MergeVideoFiles", "Split file is null.");
-                return;
+                return false;
             }
 
             DirectoryInfo dirInfo = splitFile.Directory;
                                     
             FileInfo[] fileList = dirInfo.GetFiles();
+            Array.Sort(fileList, (x, y) => String.CompareOrdinal(x.Name, y.Name));
             try
             {
                 // FileMode.Create truncates. The target is skipped in the loop, so the output is
@@ -306,9 +309,10 @@ namespace Sytemex.Converter.UI.Model
             }
             catch (Exception exc)
             {
-                // A failure midway leaves a partial split.mpg, which is still used afterwards.
                 Logger.Instance.WriteError("MergeVideoFiles", "Couldn't merge files into '" + splitFile.FullName + "'", exc);
+                return false;
             }
+            return true;
         }
 
         private static void ClearAllFileButSplitFile(FileInfo splitFile)

@@ -416,10 +416,9 @@ namespace Sytemex.Converter.UI.Model
 
             if (!isContentDevicesSelected && !isContentFormatsSelected)
             {
-                // The backing field is cleared directly, so the SelectedDeviceItem setter does not
-                // run: no SelectedDeviceItem notification is raised and IsSelectedDeviceYoutube
-                // keeps its value.
-                _selectedDeviceItem = null;
+                // Cleared through the setter, so SelectedDeviceItem is notified and
+                // IsSelectedDeviceYoutube goes back to false.
+                SelectedDeviceItem = null;
                 OnPropertyChanged("IsSelectedDeviceItem");
 
             }

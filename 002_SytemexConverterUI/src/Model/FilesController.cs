@@ -290,13 +290,13 @@ namespace Sytemex.Converter.UI.Model
         internal void StartConvert(bool skipSplitFileAdd)
         {
             Logger.Instance.WriteInfo("FilesController.StartConvert()", "Starting file conversion");
-            // The mode is set before the empty check, so it stays on even when there are no files
-            // to convert.
-            _isConvertedMode = true;
 
             //если файлов нет 
             if (GetCountFiles() == 0)
                 return;
+            // The mode is set after the empty check, so it is on only when there are files to
+            // convert.
+            _isConvertedMode = true;
 
             //могли остаться таски после реайза, их чистим
             VideoRenderer.Instance.ClearTask();

@@ -44,12 +44,11 @@ namespace Sytemex.Converter.UI.Model
 		}
 
 		/// <summary>
-		/// This hash is per reference, so two equal templates can hash differently; hashed
-		/// collections may then fail to find a match.
+		/// Hashes the Name, as Equals compares it, so equal templates hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Name == null ? 0 : Name.GetHashCode();
 		}
 		#endregion Methods
 	}

@@ -305,17 +305,18 @@ namespace Sytemex.Converter.UI.Model
             else
                 fileName = outputFolder + "\\" + fileNameTmp;
 
+            string fileNameWithoutExt = fileName;
             fileName += fileExtTmp;
             string fileName1 = fileName;
-            // On a clash the "_(new_N)" part and fileExtTmp are appended after the full existing
-            // name, e.g. "out\clip_x.mp4" taken gives "out\clip_x.mp4_(new_1)_x.mp4".
+            // On a clash the "_(new_N)" part goes between the name and fileExtTmp, e.g.
+            // "out\clip_x.mp4" taken gives "out\clip_(new_1)_x.mp4".
             if (File.Exists(fileName))
             {
                 int count = 1;
-                while (File.Exists(fileName + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp))
+                while (File.Exists(fileNameWithoutExt + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp))
                     count++;
 
-                fileName1 = fileName + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp;
+                fileName1 = fileNameWithoutExt + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp;
             }
             
             return fileName1;

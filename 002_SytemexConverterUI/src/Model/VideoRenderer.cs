@@ -165,9 +165,12 @@ namespace Sytemex.Converter.UI.Model
             // split marker is hidden on stop and pause and shown again on resume.
             if(IsNeedJoinFiles) FilesController.Instance.FileForConvertCollection[0].SplitVisibility = Visibility.Hidden;
             // Task manager state is reset before ClearTask empties the queue, while _taskManager
-            // still refers to the current file's manager.
-            _taskManager.ResetState();
-            _taskManager.ResetConverter(_converter);
+            // still refers to the current file's manager; there is none when no file was loaded.
+            if (_taskManager != null)
+            {
+                _taskManager.ResetState();
+                _taskManager.ResetConverter(_converter);
+            }
             ClearTask();
         }
 

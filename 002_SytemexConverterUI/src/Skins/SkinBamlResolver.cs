@@ -31,8 +31,10 @@ namespace Sytemex.Converter.UI.Skins
       foreach (var resourceName in manifestResourceNames)
       {
         var manifestResourceInfo = assembly.GetManifestResourceInfo(resourceName);
-        // Resources linked from another assembly have no stream in this one, so they are skipped.
-        if (manifestResourceInfo.ResourceLocation == ResourceLocation.ContainedInAnotherAssembly)
+        // Resources linked from another assembly have no stream in this one, and only .resources
+        // tables can hold .baml entries, so the rest are skipped.
+        if (manifestResourceInfo.ResourceLocation == ResourceLocation.ContainedInAnotherAssembly ||
+            !resourceName.EndsWith(".resources", StringComparison.OrdinalIgnoreCase))
         {
           continue;
         }

@@ -234,8 +234,9 @@ namespace Sytemex.Converter.UI.Utils
 
             // The icon Windows associates with the file is encoded as PNG into a memory stream,
             // and the bitmap is decoded from that stream at EndInit.
-            var icon = System.Drawing.Icon.ExtractAssociatedIcon(file);
-            icon.ToBitmap().Save(myBitmapImage.StreamSource, ImageFormat.Png);
+            using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(file))
+            using (var bitmap = icon.ToBitmap())
+                bitmap.Save(myBitmapImage.StreamSource, ImageFormat.Png);
             myBitmapImage.StreamSource.Position = 0;
             myBitmapImage.EndInit();
 
@@ -308,14 +309,13 @@ namespace Sytemex.Converter.UI.Utils
         /// <summary>
         /// Scans the table keeping the rate with the smallest absolute difference, for example
         /// 45000 gives 44100. Because only a strictly smaller difference replaces the best, a tie
-        /// keeps the earlier, lower rate: 49000 gives 48000. If no rate lies within 32767 of the
-        /// input, the result stays 0.
+        /// keeps the earlier, lower rate: 49000 gives 48000.
         /// </summary>
         private static int GetClosestSampleRate(int[] rates, int sampleRate)
         {
             int closestRate = 0;
-            int dif = 32767;
-            int currdif = 32767;
+            int dif = int.MaxValue;
+            int currdif = int.MaxValue;
             foreach (var item in rates)
             {
                 // Abs diff between values

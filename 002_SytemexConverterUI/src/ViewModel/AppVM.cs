@@ -272,7 +272,7 @@ namespace Sytemex.Converter.UI.ViewModel
 				                                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1,
 				                                     Thread.CurrentThread.CurrentUICulture.TextInfo.IsRightToLeft
 				                                     	? System.Windows.Forms.MessageBoxOptions.RtlReading | System.Windows.Forms.MessageBoxOptions.RightAlign
-				                                     	: System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly);
+				                                     	: 0);
 			}
 
 			catch (Exception ex)
@@ -583,7 +583,7 @@ namespace Sytemex.Converter.UI.ViewModel
 			get
 			{
 				if (_mainWindow == null) return 0;
-				return _mainWindow.Left + _mainWindow.ActualWidth + _mainWindow.DeltaShadow;
+				return _mainWindow.Left + _mainWindow.ActualWidth - _mainWindow.DeltaShadow;
 			}
 		}
 

@@ -269,10 +269,12 @@ namespace Sytemex.Converter.UI.ViewModel
             _topNormal = _mainWindow.Top;
             _heightNormal = WindowHeight;
             // Shifted up by the shadow width and made taller by both margins, so the visible area
-            // fills the screen's working area (taskbar excluded).
-            _mainWindow.Top = -_deltaShadow;
+            // fills the screen's working area (taskbar excluded). The working area is in pixels,
+            // the window in device-independent units.
             System.Drawing.Rectangle workingArea = GetCurrentScreenWorkingArea ();
-            WindowHeight = workingArea.Height + 2 * _deltaShadow;
+            double fromDevice = PresentationSource.FromVisual (_mainWindow).CompositionTarget.TransformFromDevice.M22;
+            _mainWindow.Top = workingArea.Top * fromDevice - _deltaShadow;
+            WindowHeight = workingArea.Height * fromDevice + 2 * _deltaShadow;
             MaximizeButtonStyle = _maximizeButtonStyleMaxed;
         }
 
