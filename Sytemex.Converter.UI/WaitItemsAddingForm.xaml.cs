@@ -7,7 +7,7 @@ using Sytemex.Converter.UI.ViewModel;
 namespace Sytemex.Converter.UI
 {
     /// <summary>
-    /// Interaction logic for waititemsaddingform.xaml
+    /// Interaction logic for WaitItemsAddingForm.xaml
     /// </summary>
     public partial class WaitItemsAddingForm : UserControl
     {

@@ -6,7 +6,7 @@ using Sytemex.Converter.UI.ViewModel;
 namespace Sytemex.Converter.UI
 {
     /// <summary>
-    /// Interaction logic for filenotsupportedalertform.xaml
+    /// Interaction logic for FileNotSupportedAlertForm.xaml
     /// </summary>
     public partial class FileNotSupportedAlertForm : UserControl
     {
