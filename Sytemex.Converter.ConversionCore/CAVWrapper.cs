@@ -195,13 +195,10 @@ namespace Sytemex.Converter.ConversionCore
             // only when the converter returns a non-null info.
             for (var i = 0; i < _converter.TasksCount; i++)
             {
-                ICProgressInfo info = null;
-                info = _converter.get_ProgressInfo(i);
+                ICProgressInfo info = _converter.get_ProgressInfo(i);
                 if (OnProgressInfo != null) OnProgressInfo(info);
-                ICTerminateInfo terminateInfoInfo = null;
-
-                terminateInfoInfo = _converter.get_TerminateInfo(i);
-                if (terminateInfoInfo != null && OnTerminateInfo != null) OnTerminateInfo(terminateInfoInfo);
+                ICTerminateInfo terminateInfo = _converter.get_TerminateInfo(i);
+                if (terminateInfo != null && OnTerminateInfo != null) OnTerminateInfo(terminateInfo);
             }
         }
 
@@ -220,9 +217,7 @@ namespace Sytemex.Converter.ConversionCore
 
             if (!_isLoadedConversionLibrary)
             {
-                var dir = default(string);
-                dir = AppDomain.CurrentDomain.BaseDirectory;
-                dir += LIBAV_PATH;
+                var dir = AppDomain.CurrentDomain.BaseDirectory + LIBAV_PATH;
                 _isLoadedConversionLibrary = _converter.LoadAVLib(dir);
                 if (!_isLoadedConversionLibrary)
                 {

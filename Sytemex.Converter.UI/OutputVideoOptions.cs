@@ -72,8 +72,7 @@ namespace Sytemex.Converter.UI
             // "My Phone" give "song_My_Phone" plus the extension, with "_(new_N)" added when that
             // file already exists.
             outputOptions.FileName = Model.OutputFileParameters.GenerateOutputAudioFileName(outputFolder, audioName  + "_" + deviceName.Replace(' ', '_'), extension);
-            // Same value as AUDIO_VOLUME_DEFAULT in OutputFileParameters.
-            outputOptions.AudioVolume = 255;
+            outputOptions.AudioVolume = Model.OutputFileParameters.AUDIO_VOLUME_DEFAULT;
             outputOptions.AudioBitrate = inputBitRate;
         }
         /// <summary>

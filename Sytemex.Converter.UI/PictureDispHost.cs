@@ -24,8 +24,7 @@ namespace Sytemex.Converter.UI
 
         public static Image GetPictureFromIPicture(object picture)
         {
-            Image image = AxHost.GetPictureFromIPicture(picture);
-            return image;
+            return AxHost.GetPictureFromIPicture(picture);
         }
     }
 }

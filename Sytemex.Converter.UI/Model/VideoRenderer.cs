@@ -229,8 +229,7 @@ namespace Sytemex.Converter.UI.Model
 
         private void ReadInputFileData(FileForConvert fileForConvert)
         {
-            Int64 duration = _converter.AVPrope.FileStreamInfo.Duration;
-            fileForConvert.Duration = duration;
+            fileForConvert.Duration = _converter.AVPrope.FileStreamInfo.Duration;
 
             fileForConvert.FormatVideo = _converter.AVPrope.FormatName.ToUpperInvariant();
             if (_converter.AVPrope.FirstAudioStreamIndex < 0)

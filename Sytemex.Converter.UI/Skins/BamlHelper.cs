@@ -15,8 +15,7 @@ namespace Sytemex.Converter.UI.Skins
     public static TRoot LoadBaml<TRoot>(Stream stream, Assembly localAssembly)
     {
       var reader = new Baml2006Reader(stream, new System.Xaml.XamlReaderSettings { LocalAssembly = localAssembly });
-      var root = XamlReader.Load(reader);
-      return (TRoot)root;
+      return (TRoot)XamlReader.Load(reader);
     }
   }
 }

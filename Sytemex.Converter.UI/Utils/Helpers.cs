@@ -62,16 +62,13 @@ namespace Sytemex.Converter.UI.Utils
 
         public static string DurationToStr(long duration)
         {
-            string returnValue = null;
             // Whole seconds are split into hours, minutes and seconds, and any fraction is
             // dropped: 3,725,000,000 gives 3725 seconds and "01:02:05". Hours do not wrap, so 100
             // hours prints as "100".
-            returnValue = string.Format(CultureInfo.InvariantCulture, "{0:D2}:{1:D2}:{2:D2}",
+            return string.Format(CultureInfo.InvariantCulture, "{0:D2}:{1:D2}:{2:D2}",
                                   (((duration / AV_TIME_BASE) / 60) / 60),
                                   (((duration / AV_TIME_BASE) / 60) % 60),
                                   ((duration / AV_TIME_BASE) % 60));
-
-            return returnValue;
         }
 
         public static long TimeSpanToLongDuration(TimeSpan timeLength)
@@ -356,10 +353,9 @@ namespace Sytemex.Converter.UI.Utils
             if (ext != null)
                 foreach (var item in ext)
                 {
-                    var temp = item;
                     // Removing the asterisk leaves the dot and extension, the form VerifyFiles
                     // compares against.
-                    list.Add((temp).Replace("*", ""));
+                    list.Add(item.Replace("*", ""));
                 }
         }
 
