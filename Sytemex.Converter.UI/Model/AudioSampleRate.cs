@@ -17,7 +17,7 @@ namespace Sytemex.Converter.UI.Model
         private static AudioSampleRate _audioSampleRateAuto = new AudioSampleRate("Auto", -1);
 
         private static List<AudioSampleRate> _lstAudioSampleRates = null;
-        private static ReadOnlyCollection<AudioSampleRate> _audioAudioSampleRateCollections = null;
+        private static ReadOnlyCollection<AudioSampleRate> _audioSampleRateCollections = null;
 
         #endregion
 
@@ -41,13 +41,13 @@ namespace Sytemex.Converter.UI.Model
             {
                 // Built lazily on first read and cached; later reads return the same wrapper,
                 // which callers cannot modify.
-                if (_audioAudioSampleRateCollections == null)
+                if (_audioSampleRateCollections == null)
                 {
                     _lstAudioSampleRates = GetCollection();
-                    _audioAudioSampleRateCollections =
+                    _audioSampleRateCollections =
                             new ReadOnlyCollection<AudioSampleRate>(_lstAudioSampleRates);
                 }
-                return _audioAudioSampleRateCollections;
+                return _audioSampleRateCollections;
             }
         }
 

@@ -97,7 +97,7 @@ namespace Sytemex.Converter.UI.Model
         {
             // While splitting, every pass reads the whole-album mp3 instead of the source file.
             if (_splitting)
-                (converter.InputOptions as ICInputOptions).FileName = _fullConvertedFileName;
+                converter.InputOptions.FileName = _fullConvertedFileName;
             else
                 base.SetInputFileName(converter, fileName);
         }
@@ -106,7 +106,7 @@ namespace Sytemex.Converter.UI.Model
         {
             // With no cue sheet, the task manager converts the file as a whole and the splitting
             // state stays unused.
-            if (NoCueWithInputFile((converter.AVPrope as ICAVPrope).FileName))
+            if (NoCueWithInputFile(converter.AVPrope.FileName))
             {
                 _noCue = true;
                 _itemTaskManager.SetOutputOptions(converter, options);
@@ -128,7 +128,7 @@ namespace Sytemex.Converter.UI.Model
                 // prepared then.
                 if (NoTrackInfo())
                 {
-                    CollectTrackInfoFromCue((converter.AVPrope as ICAVPrope).FileName);
+                    CollectTrackInfoFromCue(converter.AVPrope.FileName);
                     if(!System.IO.File.Exists(GetOutputDirectory()))
                         System.IO.Directory.CreateDirectory(GetOutputDirectory());
                 }
@@ -138,12 +138,12 @@ namespace Sytemex.Converter.UI.Model
                 if (DestinationFormatIsMp3())
                 {
                     TuneForConvertingToMp3(converter, options);
-                    _outFiles.Add((converter.OutputOptions as ICOutputOptions).FileName);
+                    _outFiles.Add(converter.OutputOptions.FileName);
                     NextTrack();
                 }
                 else if (_convertingToTempMp3)
                 {
-                    (converter.AVPrope as ICAVPrope).LoadFile(_fullConvertedFileName, "");
+                    converter.AVPrope.LoadFile(_fullConvertedFileName, "");
                     var fileInfo = new FileInfo(_fullConvertedFileName);
                     CTMMp3 ctm = new CTMMp3();
                     ctm.SetFileForConvert(new FileForConvert(fileInfo));
@@ -151,7 +151,7 @@ namespace Sytemex.Converter.UI.Model
                     TuneForConvertingToMp3(converter, options);
                     // Recorded so OnCompleted can delete it; the flag change makes the next pass
                     // convert this file.
-                    _tempMp3Files.Add((converter.OutputOptions as ICOutputOptions).FileName);
+                    _tempMp3Files.Add(converter.OutputOptions.FileName);
                     _convertingToTempMp3 = false;
                 }
                 else if (!_convertingToTempMp3)
@@ -159,14 +159,14 @@ namespace Sytemex.Converter.UI.Model
                     // Reads the temp mp3 that the previous pass wrote for this track, since the
                     // counter has not moved.
                     TuneForConvertingToDestiantionFormat(converter, options);
-                    _outFiles.Add((converter.OutputOptions as ICOutputOptions).FileName);
+                    _outFiles.Add(converter.OutputOptions.FileName);
                     _convertingToTempMp3 = true;
                     NextTrack();
                 }
             }
             else if (!_splitting)
             {
-                _fullConvertedFileName = (converter.OutputOptions as ICOutputOptions).FileName;
+                _fullConvertedFileName = converter.OutputOptions.FileName;
             }
 
         }
@@ -201,8 +201,8 @@ namespace Sytemex.Converter.UI.Model
 
         internal override void ResetConverter(ICAVConverter converter)
         {
-            (converter.InputOptions as ICInputOptions).Init();
-            (converter.OutputOptions as ICOutputOptions).Init();
+            converter.InputOptions.Init();
+            converter.OutputOptions.Init();
         }
 
         internal override void ResetState()
@@ -250,40 +250,40 @@ namespace Sytemex.Converter.UI.Model
             file = Helpers.CleanInput(file);
             string outFileName = System.IO.Path.Combine(GetOutputDirectory(), file);
             string outputName = Path.ChangeExtension(outFileName, _mp3Extension);
-            (converter.AVPrope as ICAVPrope).LoadFile(outputName, "");
+            converter.AVPrope.LoadFile(outputName, "");
             _itemTaskManager.SetOutputOptions(converter, options);
-            (converter.InputOptions as ICInputOptions).Init();
-            (converter.InputOptions as ICInputOptions).FileName = outputName;
-            (converter.OutputOptions as ICOutputOptions).FileName = outFileName;
+            converter.InputOptions.Init();
+            converter.InputOptions.FileName = outputName;
+            converter.OutputOptions.FileName = outFileName;
         }
 
         private void TuneForConvertingToMp3(ICAVConverter converter, OutputVideoOptions options)
         {
-            (converter.AVPrope as ICAVPrope).LoadFile(_fullConvertedFileName, "");
+            converter.AVPrope.LoadFile(_fullConvertedFileName, "");
             var fileInfo = new FileInfo(_fullConvertedFileName);
             CTMMp3 ctm = new CTMMp3();
             ctm.SetFileForConvert(new FileForConvert(fileInfo));
             ctm.SetOutputOptions(converter, options);
             // The cut is an mp3 whatever codec the target's preset names (e.g. vorbis for ogg).
-            (converter.OutputOptions as ICOutputOptions).AudioCodec = "libmp3lame";
+            converter.OutputOptions.AudioCodec = "libmp3lame";
 
             // The window runs from the track's start to the next start, or to _file.Duration for
             // the last track, so Duration must be in microseconds too. E.g. starts 0, 180 s and
             // 400 s in a 600 s album give the last track 200 s.
             if (LastTrack())
             {
-                (converter.InputOptions as ICInputOptions).TimeStart = _trackStartTimes[_currentTrackNumber];
-                (converter.OutputOptions as ICOutputOptions).TimeLength = _file.Duration - _trackStartTimes[_currentTrackNumber];
+                converter.InputOptions.TimeStart = _trackStartTimes[_currentTrackNumber];
+                converter.OutputOptions.TimeLength = _file.Duration - _trackStartTimes[_currentTrackNumber];
             }
             else if (NotLastTrack())
             {
-                (converter.InputOptions as ICInputOptions).TimeStart = _trackStartTimes[_currentTrackNumber];
-                (converter.OutputOptions as ICOutputOptions).TimeLength = _trackStartTimes[_currentTrackNumber + 1] - _trackStartTimes[_currentTrackNumber];
+                converter.InputOptions.TimeStart = _trackStartTimes[_currentTrackNumber];
+                converter.OutputOptions.TimeLength = _trackStartTimes[_currentTrackNumber + 1] - _trackStartTimes[_currentTrackNumber];
             }
 
             var fileName = Path.ChangeExtension(GetOutputFileName(), _mp3Extension);
             fileName = Helpers.CleanInput(fileName);
-            (converter.OutputOptions as ICOutputOptions).FileName = Path.Combine(GetOutputDirectory(), fileName);
+            converter.OutputOptions.FileName = Path.Combine(GetOutputDirectory(), fileName);
         }
 
         private bool DestinationFormatIsMp3()
@@ -314,11 +314,11 @@ namespace Sytemex.Converter.UI.Model
         private bool ConversionComplete()
         {
             // All tracks have been handled and there was at least one; with zero tracks both
-            // counts are 0, and cond1 alone would be true.
-            bool cond1 = (_currentTrackNumber == _trackStartTimes.Count);
-            bool cond2 = (_currentTrackNumber != 0) && _trackStartTimes.Count != 0;
+            // counts are 0, and allTracksDone alone would be true.
+            bool allTracksDone = (_currentTrackNumber == _trackStartTimes.Count);
+            bool hadTracks = (_currentTrackNumber != 0) && _trackStartTimes.Count != 0;
 
-            return (cond1 && cond2) || _noCue;
+            return (allTracksDone && hadTracks) || _noCue;
 
         }
 
@@ -326,20 +326,20 @@ namespace Sytemex.Converter.UI.Model
         {
             // Maps splitting progress to 50–100 across all passes. E.g. 4 tracks to mp3, the third
             // track (counter already 3) at 40%: 50 + (40 + 2·100) / 4 / 2 = 80.
-            var TotalTimes= (DestinationFormatIsMp3()) ? (_trackStartTimes.Count()) : (2 * _trackStartTimes.Count());
-            var StartTimes= (DestinationFormatIsMp3()) ? (_currentTrackNumber - 1) : (_converterStartTimes - 1);
+            var totalPasses= (DestinationFormatIsMp3()) ? (_trackStartTimes.Count()) : (2 * _trackStartTimes.Count());
+            var passesDone= (DestinationFormatIsMp3()) ? (_currentTrackNumber - 1) : (_converterStartTimes - 1);
 
-            return 50 + ((_file.PercentConverted) + (StartTimes) * 100) / (TotalTimes) / 2;
+            return 50 + ((_file.PercentConverted) + (passesDone) * 100) / (totalPasses) / 2;
         }
 
         private bool NoCueWithInputFile(string fileName)
         {
             var tagger = new FlacTagger(fileName);
-            bool cond1 = (tagger[_cueSheetTagName] == null);
-            bool cond2 = (!File.Exists(Path.ChangeExtension(fileName, _cueExtension)));
+            bool noEmbeddedCue = (tagger[_cueSheetTagName] == null);
+            bool noCueFile = (!File.Exists(Path.ChangeExtension(fileName, _cueExtension)));
             // True only when there is neither an embedded cue sheet nor a .cue file beside the
             // input.
-            return (cond1) ? (cond2) : (false);
+            return (noEmbeddedCue) ? (noCueFile) : (false);
                 
 
 

@@ -109,11 +109,11 @@ namespace Sytemex.Converter.UI.Model
             {
                 _isConvertingFirstPass = false;
                 _filesConverted = 0;
-                FileInfo splitFile = CopyAllFilesIntoOne ();
+                FileInfo splitFile = PrepareSplitFile ();
                 if (splitFile != null && MergeVideoFiles (splitFile))
                 {
                     ClearAllFileButSplitFile (splitFile);
-                    FileForConvert newFile = CreateSplitFile (splitFile);
+                    CreateSplitFile (splitFile);
                     VideoRenderer.Instance.ClearTask ();
                     // Returning false keeps the conversion running so the second pass processes
                     // the joined file.
@@ -253,27 +253,27 @@ namespace Sytemex.Converter.UI.Model
         /// Returns null when the folder is empty. Otherwise it returns split.mpg in that folder,
         /// removing any earlier one; the file is created later by MergeVideoFiles.
         /// </summary>
-        protected virtual FileInfo CopyAllFilesIntoOne ()
+        protected virtual FileInfo PrepareSplitFile ()
         {
             string dirPath = GetDirForJoin();
 
-            Logger.Instance.WriteInfo ("CopyAllFilesIntoOne", "Split files folder: {0}", dirPath);
+            Logger.Instance.WriteInfo ("PrepareSplitFile", "Split files folder: {0}", dirPath);
 
             DirectoryInfo dirInfo = new DirectoryInfo (dirPath);
             FileInfo[] files = dirInfo.GetFiles ();
-            string str = "";
+            string fileList = "";
             foreach (FileInfo file in files)
             {
-                str += file.FullName + Environment.NewLine;
+                fileList += file.FullName + Environment.NewLine;
             }
-            Logger.Instance.WriteInfo ("CopyAllFilesIntoOne", "Files in split folder: {0}", Environment.NewLine + str);
+            Logger.Instance.WriteInfo ("PrepareSplitFile", "Files in split folder: {0}", Environment.NewLine + fileList);
             if (files == null || files.Length == 0)
                 return null;
-            FileInfo addFile = new FileInfo (dirPath + @"\split.mpg");
-            if (addFile.Exists)
-                File.Delete (addFile.FullName);
-            Logger.Instance.WriteInfo ("CopyAllFilesIntoOne", "Spli file {0}, exists ? {1}",  addFile.FullName, addFile.Exists);
-            return addFile;
+            FileInfo splitFile = new FileInfo (dirPath + @"\split.mpg");
+            if (splitFile.Exists)
+                File.Delete (splitFile.FullName);
+            Logger.Instance.WriteInfo ("PrepareSplitFile", "Spli file {0}, exists ? {1}",  splitFile.FullName, splitFile.Exists);
+            return splitFile;
         }
 
         /// <summary>

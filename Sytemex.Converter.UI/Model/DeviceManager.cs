@@ -44,12 +44,12 @@ namespace Sytemex.Converter.UI.Model
             if (lst == null)
                 return;
 
-            foreach (var temp in lst)
+            foreach (var otherDevice in lst)
             {
                 // Device and format buttons share one pressed state: pressing one clears all
                 // others in both lists, including the other list.
-                if (temp.IsPressedButton && temp != device)
-                    temp.IsPressedButton = false;
+                if (otherDevice.IsPressedButton && otherDevice != device)
+                    otherDevice.IsPressedButton = false;
             }
         }
 
@@ -65,9 +65,9 @@ namespace Sytemex.Converter.UI.Model
                 return false;
 
             bool result = false;
-            foreach (var temp in lstDevices)
+            foreach (var device in lstDevices)
             {
-                if (temp.IsPressedButton)
+                if (device.IsPressedButton)
                 {
                     result = true;
                     countPressedButton++;

@@ -89,11 +89,11 @@ namespace Sytemex.Converter.UI.Model
             }
             else if (e is FinishedAddingFilesEventArgs)
             {
-                FinishedAddingFilesEventArgs m = e as FinishedAddingFilesEventArgs;
-                if (m.IsInterrupted)
+                FinishedAddingFilesEventArgs finished = e as FinishedAddingFilesEventArgs;
+                if (finished.IsInterrupted)
                     return;
 
-                foreach (FileForConvert file in ((FinishedAddingFilesEventArgs)e).Files)
+                foreach (FileForConvert file in finished.Files)
                 {
                     // New files are appended after the old padding rows. NormalizeFileList then
                     // strips every blank, so the real files end up contiguous in front of the new
@@ -199,14 +199,14 @@ namespace Sytemex.Converter.UI.Model
             }
             // This final blank row is appended even when no padding was added. It carries the
             // clear button only outside conversion mode.
-            var f = new FileForConvert();
+            var lastRow = new FileForConvert();
             if (!_isConvertedMode)
-                f.IsContentClearButton = true;
-            _fileForConvertCollection.Add(f);
+                lastRow.IsContentClearButton = true;
+            _fileForConvertCollection.Add(lastRow);
 
       
-            var d = DateTime.Now.Subtract(startTime);
-            Logger.Instance.WriteInfo("FilesController.NormalizeFileList()", "Normalization finished in " + d.Milliseconds + " ms.");
+            var elapsed = DateTime.Now.Subtract(startTime);
+            Logger.Instance.WriteInfo("FilesController.NormalizeFileList()", "Normalization finished in " + elapsed.Milliseconds + " ms.");
         }
 
         /// <summary>

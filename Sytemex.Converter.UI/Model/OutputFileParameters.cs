@@ -307,7 +307,7 @@ namespace Sytemex.Converter.UI.Model
 
             string fileNameWithoutExt = fileName;
             fileName += fileExtTmp;
-            string fileName1 = fileName;
+            string uniqueFileName = fileName;
             // On a clash the "_(new_N)" part goes between the name and fileExtTmp, e.g.
             // "out\clip_x.mp4" taken gives "out\clip_(new_1)_x.mp4".
             if (File.Exists(fileName))
@@ -316,10 +316,10 @@ namespace Sytemex.Converter.UI.Model
                 while (File.Exists(fileNameWithoutExt + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp))
                     count++;
 
-                fileName1 = fileNameWithoutExt + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp;
+                uniqueFileName = fileNameWithoutExt + "_(new_" + count.ToString(CultureInfo.InvariantCulture) + ")" + fileExtTmp;
             }
             
-            return fileName1;
+            return uniqueFileName;
         }
 
     }
