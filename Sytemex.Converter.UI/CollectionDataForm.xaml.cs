@@ -27,7 +27,7 @@ namespace Sytemex.Converter.UI
             // the shared events so a discarded form is not kept alive.
             AppVM.Instance.HidingCollectionDataForm += AppVM_HidingCollectionDataForm;
             AppVM.Instance.ShowingCollectionDataForm += AppVM_ShowingCollectionDataForm;
-            Unloaded += (e, p) =>
+            Unloaded += (sender, args) =>
             {
                 AppVM.Instance.HidingCollectionDataForm -= AppVM_HidingCollectionDataForm;
                 AppVM.Instance.ShowingCollectionDataForm -= AppVM_ShowingCollectionDataForm;

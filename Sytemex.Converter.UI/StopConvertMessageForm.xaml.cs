@@ -17,10 +17,10 @@ namespace Sytemex.Converter.UI
       InitializeComponent();
     }
 
-    public StopConvertMessageForm(ConvertFormVM convertForm)
+    public StopConvertMessageForm(ConvertFormVM convertFormVM)
     {
       InitializeComponent();
-      _convertFormVM = convertForm;
+      _convertFormVM = convertFormVM;
     }
 
     /// <summary>

@@ -99,8 +99,7 @@ namespace Sytemex.Converter.UI
 				return;
 			}
 
-			bool isAudio = false;
-			FilesController.AddFilesByDialog(isAudio);
+			FilesController.AddFilesByDialog(false);
 			
 			// Next is only re-enabled when at least one file is queued; an empty add leaves it as
 			// it was.

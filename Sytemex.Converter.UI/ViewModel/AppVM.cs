@@ -358,11 +358,11 @@ namespace Sytemex.Converter.UI.ViewModel
 			{
 				strRootFolderSave = strRootFolder;
 			}
-			DirectoryInfo dirRootLogVideoConvert1 = new DirectoryInfo(strRootFolderSave);
-			DirectoryInfo dirRootLogVideoConvert2 = new DirectoryInfo(dirRootLogVideoConvert1.FullName + @"\Sytemex.Log");
-			if (!dirRootLogVideoConvert2.Exists)
-				dirRootLogVideoConvert2.Create();
-			return dirRootLogVideoConvert2.FullName + @"\";
+			DirectoryInfo rootDir = new DirectoryInfo(strRootFolderSave);
+			DirectoryInfo logDir = new DirectoryInfo(rootDir.FullName + @"\Sytemex.Log");
+			if (!logDir.Exists)
+				logDir.Create();
+			return logDir.FullName + @"\";
 		}
 
 		private static void LoggerInstanceClose()

@@ -55,25 +55,25 @@ namespace Sytemex.Converter.UI.ViewModel
 			if (devices == null || devices.Length == 0)
 				return;
 
-			int deviceInt = 1;
+			int indexInGroup = 1;
 			DeviceExpander insertDeviceExpander = GetExpanderForDevice(isFormats);
 			foreach (Device device in devices)
 			{
-				device.Index = deviceInt;
+				device.Index = indexInGroup;
 				device.Expander = insertDeviceExpander;
 
 				deviceCollection.Add(device);
 				device.Expander.Devices.Add(device);
 
-				deviceInt++;
+				indexInGroup++;
 				// A full group's expander is added right after its sixth item, then a fresh one
 				// starts.
-				if (deviceInt > 6)
+				if (indexInGroup > 6)
 				{
 					deviceCollection.Add(insertDeviceExpander);
 
 					insertDeviceExpander = GetExpanderForDevice(isFormats);
-					deviceInt = 1;
+					indexInGroup = 1;
 				}
 			}
 

@@ -10,8 +10,7 @@ namespace Sytemex.Converter.UI.ViewModel
             // Only a direct member access such as () => Name works; any other body makes
             // memberExpression null and the next line throws.
             var memberExpression = propertyExpression.Body as MemberExpression;
-            var propertyName = memberExpression.Member.Name;
-            return propertyName;
+            return memberExpression.Member.Name;
         }
     }
 }
