@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Sytemex.Converter.Tests
 {
-    /// <summary>Job 8: FLAC albums split by their cue sheet and tagged per track (CTMFlac).</summary>
+    /// <summary>FLAC albums split by their cue sheet and tagged per track (CTMFlac).</summary>
     public class AudioTests : IDisposable
     {
         private const string Cue = "TITLE \"Album\"\r\nFILE \"album.flac\" WAVE\r\n  TRACK 01 AUDIO\r\n    TITLE \"One\"\r\n    INDEX 01 00:00:00\r\n"
@@ -76,7 +76,7 @@ namespace Sytemex.Converter.Tests
                 }
         }
 
-        // Job 8: an MP3 output's ID3 tag is rewritten as version 2.3 and keeps its frames.
+        // An MP3 output's ID3 tag is rewritten as version 2.3 and keeps its frames.
         [Fact]
         public void Mp3OutputTagBecomesVersion23WithItsFrames()
         {

@@ -27,7 +27,7 @@ namespace Sytemex.Converter.Tests
             Directory.Delete(_dir, true);
         }
 
-        // Job 6: the options VideoRenderer hands to the converter, from a probed clip. -1 keeps the source
+        // The options VideoRenderer hands to the converter, from a probed clip. -1 keeps the source
         // rate (Source here), -2 (auto) and a request above the source leave it to the converter (-1), a lower
         // request is kept.
         private const int Source = 1;
@@ -80,7 +80,7 @@ namespace Sytemex.Converter.Tests
             Assert.Equal("15000/1001", converter.OutputOptions.FrameRate);
         }
 
-        // Job 7: the join's parts are concatenated in conversion order, also past ten parts.
+        // The join's parts are concatenated in conversion order, also past ten parts.
         [Fact]
         public void JoinedPartsFollowConversionOrder()
         {
@@ -95,7 +95,7 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(Enumerable.Range(0, 12).Select(x => (byte)x), File.ReadAllBytes(joined.FullName));
         }
 
-        // Job 5: DeviceManager's loader reads every shipped device and format with its items and the settings
+        // DeviceManager's loader reads every shipped device and format with its items and the settings
         // DeviceItemNormal reads (Device itself, with its WPF image field, does not load under Mono).
         [Fact]
         public void ShippedDataGivesTargetsWithSettings()

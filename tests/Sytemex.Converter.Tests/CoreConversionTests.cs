@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Sytemex.Converter.Tests
 {
-    /// <summary>Job 13: converting through CAVWrapper on the ffmpeg-backed CAVEditLib.</summary>
+    /// <summary>Converting through CAVWrapper on the ffmpeg-backed CAVEditLib.</summary>
     [Collection("CAVWrapper")]
     public class CoreConversionTests : IDisposable
     {

@@ -31,7 +31,7 @@ namespace Sytemex.Converter.Tests
             Directory.Delete(_dir, true);
         }
 
-        // Job 3 (video mode, the default): loose files and a folder's top level keep only video extensions.
+        // In video mode (the default), loose files and a folder's top level keep only video extensions.
         [Fact]
         public void DropKeepsOnlyTheModesFilesOfFilesAndFolderTopLevel()
         {
@@ -45,7 +45,7 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(new[] { loose[0], loose[1], inFolder[0] }, kept);
         }
 
-        // Job 2: each file is probed and reported (Started, Current, Finished), and the rows reach the list.
+        // Each file is probed and reported (Started, Current, Finished), and the rows reach the list.
         [Fact]
         public void AddedFilesAreProbedAndListed()
         {
@@ -101,7 +101,7 @@ namespace Sytemex.Converter.Tests
             Assert.Equal(before, FilesController.Instance.GetCountFiles());
         }
 
-        // Job 4: a listed row's name is locked while files are dragged in over the list, and while it converts.
+        // A listed row's name is locked while files are dragged in over the list, and while it converts.
         [Fact]
         public void RowNameIsLockedWhileFilesAreDraggedInOrConverting()
         {

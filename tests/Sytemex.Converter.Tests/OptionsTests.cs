@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Sytemex.Converter.Tests
 {
-    /// <summary>The update check (job 11) against a listener on 127.0.0.1, and the language lookup (job 9).</summary>
+    /// <summary>The update check against a listener on 127.0.0.1, and the language lookup.</summary>
     [Collection("Config")]
     public class OptionsTests
     {

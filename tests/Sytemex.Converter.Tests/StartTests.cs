@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Sytemex.Converter.Tests
 {
-    /// <summary>Job 12 (the application log) and the settings the next start reads (Config).</summary>
+    /// <summary>The application log and the settings the next start reads (Config).</summary>
     [Collection("Config")]
     public class StartTests : IDisposable
     {
